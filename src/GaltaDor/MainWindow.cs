@@ -637,7 +637,7 @@ namespace GaltaDor
                     }
                     else
                     {
-                        int space = cmdStr.IndexOf(" ");
+                        int space = cmdStr.IndexOf(" ", Math.Max(0, cmdStr.IndexOf(".exe", StringComparison.OrdinalIgnoreCase)));
                         if (space > 0)
                         {
                             exe = cmdStr.Substring(0, space);
@@ -992,7 +992,7 @@ namespace GaltaDor
                     }
                     else
                     {
-                        int space = cmd.IndexOf(" ");
+                        int space = cmd.IndexOf(" ", Math.Max(0, cmd.IndexOf(".exe", StringComparison.OrdinalIgnoreCase)));
                         if (space > 0) exePath = cmd.Substring(0, space);
                         else exePath = cmd;
                     }
